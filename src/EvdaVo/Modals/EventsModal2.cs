@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using EvdaVo.Database;
+using EvdaVo.Models;
+
+namespace EvdaVo.Modals
+{
+    /// <summary>
+    /// Event list for one festival that sets selectedEvent and opens the VirtualWorld scene.
+    /// </summary>
+    public class EventsModal2 : MonoBehaviour
+    {
+        [SerializeField] Button closeButton;
+        [SerializeField] GameObject scrollList;
+        [SerializeField] GameObject scrollItem;
+        [SerializeField] Festival festival;
+        /// <summary>
+        /// Never cleared, so each SetFestival call adds to the events and buttons already there.
+        /// </summary>
+        public List<EvdaVo.Models.Event> events = new List<EvdaVo.Models.Event>();
+
+        public void SetFestival(string id)
+        {
+            // Keeps the order of the festival's EventsIds and skips ids with no matching event.
+            foreach (string eventId in DataController.Instance.festivals.Records.Find(f => f.Id == id).EventsIds)
+            {
+                EvdaVo.Models.Event evnt = DataController.Instance.events.Records.Find(e => e.Id == eventId);
+                if (evnt != null)
+                {
+                    events.Add(evnt);
+                }
+            }
+
+            foreach (EvdaVo.Models.Event evnt in events)
+            {
+                GameObject temp = Instantiate(scrollItem);
+                temp.GetComponent<ScrollButton>().SetButton(LanguageManager.Instance.GetName(evnt.NameTranslationId), LanguageManager.Instance.GetDescription(evnt.DescriptionTranslationId), LanguageManager.Instance.GetThumbnail(evnt.ThumbnailTranslationId));
+                // worldPositionStays false keeps the prefab's local layout under the list.
+                temp.transform.SetParent(scrollList.transform, false);
+
+                temp.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => HandleButtonClick(evnt));
+
+            }
+        }
+
+        private void HandleButtonClick(EvdaVo.Models.Event evnt)
+        {
+            DataController.Instance.selectedEvent = evnt;
+            SceneManager.LoadScene("VirtualWorld");
+        }
+    }
+}

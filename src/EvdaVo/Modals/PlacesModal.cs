@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using EvdaVo.Database;
+using EvdaVo.Models;
+
+namespace EvdaVo.Modals
+{
+    /// <summary>
+    /// Lists a complex's areas that have Menu set. A click stores selectedArea and loads the
+    /// VirtualWorld scene.
+    /// </summary>
+    public class PlacesModal : MonoBehaviour
+    {
+        [SerializeField] Button closeButton;
+        [SerializeField] GameObject scrollList;
+        [SerializeField] GameObject scrollItem;
+        [SerializeField] Complex complex;
+
+        private void Awake()
+        {
+            closeButton.onClick.AddListener(HandleClose);
+        }
+
+        /// <summary>
+        /// Only logs. The close button does not hide the modal here.
+        /// </summary>
+        private void HandleClose()
+        {
+            Debug.Log("Handling Close....");
+        }
+
+        public void SetComplex(Complex temp)
+        {
+            complex = temp;
+            SetList();
+
+        }
+
+        private void SetList()
+        {
+            // Filters before building, so buttons follow the order of DataController's area
+            // records.
+            List<Area> areas = new List<Area>();
+            foreach (Area area in DataController.Instance.areas.Records)
+            {
+                if (area.ComplexId == complex.Id && area.Menu)
+                {
+                    areas.Add(area);
+                }
+            }
+
+            foreach (Area area in areas)
+            {
+                // Instantiated without a parent, then attached with worldPositionStays false so
+                // the local layout comes from the prefab.
+                GameObject temp = Instantiate(scrollItem);
+                temp.GetComponent<ScrollButton>().SetButton(LanguageManager.Instance.GetName(area.NameTranslationId), LanguageManager.Instance.GetDescription(area.DescriptionTranslationId), LanguageManager.Instance.GetThumbnail(area.ThumbnailTranslationId));
+                temp.transform.SetParent(scrollList.transform, false);
+
+                temp.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => HandleButtonClick(area));
+
+            }
+
+        }
+
+        private void HandleButtonClick(Area area)
+        {
+            DataController.Instance.selectedArea = area;
+            SceneManager.LoadScene("VirtualWorld");
+        }
+    }
+}
