@@ -6,6 +6,7 @@ using UnityEngine.Networking;
 using Newtonsoft.Json;
 using EvdaVo;
 using EvdaVo.Models;
+using EvdaVo.Components;
 
 /// <summary>
 /// Class <c>ContentManager</c> is the GameObject that manages the media preview (presentation mode) lifeCycle.

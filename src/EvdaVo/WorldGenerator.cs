@@ -7,9 +7,9 @@ using UnityEngine.SceneManagement;
 using System.Threading.Tasks;
 using EvdaVo.Areas;
 using System.Linq;
-using EvdaVo.AI;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
+using EvdaVo.Components;
 
 namespace EvdaVo {
     /// <summary>
@@ -287,11 +287,11 @@ namespace EvdaVo {
                     continue;
                 }
 
-                List<Door> doors = DataController.Instance.doors.Records.FindAll(d => d.AreaId == to_areaGO.name);
+                List<Models.Door> doors = DataController.Instance.doors.Records.FindAll(d => d.AreaId == to_areaGO.name);
                 AreaController to_areaController = to_areaGO.GetComponent<AreaController>();
 
 
-                foreach (Door door in doors) {
+                foreach (Models.Door door in doors) {
                     // A door can only be matched once its destination area has been loaded.
                     if (spawnedIds.Contains(door.DoorDestinyAreaId) == false) {
                         continue;
@@ -321,12 +321,12 @@ namespace EvdaVo {
                     Transform destinyDoor = to_areaController.doorsGroup.transform.Find(door.Code);
 
                     if (originDoor == null) {
-                        Debug.Log($"The area {areaController.area.Code} doesn't have this {door.DoorDestinyAreaCode}");
+                        Debug.Log($"The area {areaController._area.Code} doesn't have this {door.DoorDestinyAreaCode}");
                         continue;
                     }
 
                     if (destinyDoor == null) {
-                        Debug.Log($"The area {to_areaController.area.Code} doesn't have this {door.Code}");
+                        Debug.Log($"The area {to_areaController._area.Code} doesn't have this {door.Code}");
                         continue;
                     }
 

@@ -5,6 +5,7 @@ using UnityEngine;
 using EvdaVo.Database;
 using EvdaVo.Events;
 using EvdaVo.Models;
+using EvdaVo.Components;
 using Event = EvdaVo.Models.Event;
 
 namespace EvdaVo.Areas
@@ -83,8 +84,8 @@ namespace EvdaVo.Areas
                 }
             }
 
-            // A selected event without a selected festival becomes current only if it is already
-            // in this area's list.
+            // A selected event without a selected festival becomes current if it is in this area's
+            // list, or if the list is empty and the event belongs to this area.
             if (WorldGenerator.Instance._selectedEvent != null
                 && WorldGenerator.Instance._selectedFestival == null)
             {
@@ -93,7 +94,7 @@ namespace EvdaVo.Areas
                     _currentEventIndex = _areaEvents.IndexOf(WorldGenerator.Instance._selectedEvent);
                     _currentEvent = WorldGenerator.Instance._selectedEvent;
                 }
-                else if (_areaEvents.Count < 0 && _area.Id == WorldGenerator.Instance._selectedEvent.AreaId)
+                else if (_areaEvents.Count < 1 && _area.Id == WorldGenerator.Instance._selectedEvent.AreaId)
                 {
                     _currentEvent = WorldGenerator.Instance._selectedEvent;
                 }

@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using EvdaVo.Database;
 using EvdaVo.Events;
 using EvdaVo.Models;
-using EvdaVo.UI;
 using Event = EvdaVo.Models.Event;
 
 namespace EvdaVo.Areas

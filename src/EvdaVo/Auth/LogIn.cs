@@ -2,6 +2,7 @@ using UnityEngine;
 using TMPro;
 using Firebase.Auth;
 using EvdaVo.Auth;
+using EvdaVo.Widgets;
 
 namespace EvdaVo.Auth{
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using TMPro;
 using Michsky.UI.Zone;
+using EvdaVo.Widgets;
 
 namespace EvdaVo.Auth{
 

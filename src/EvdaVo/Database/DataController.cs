@@ -261,7 +261,7 @@ namespace EvdaVo.Database
         {
             foreach (DocumentSnapshot documentSnapshot in snapshot.Documents)
             {
-                doors.Records.Add(documentSnapshot.ConvertTo<Door>());
+                doors.Records.Add(documentSnapshot.ConvertTo<Models.Door>());
                 yield return null;
             }
 

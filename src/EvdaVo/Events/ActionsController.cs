@@ -8,6 +8,7 @@ using EvdaVo.Models;
 using EvdaVo.Stages;
 using Action = EvdaVo.Models.Action;
 using Event = EvdaVo.Models.Event;
+using EvdaVo.Components;
 
 
 namespace EvdaVo.Events

@@ -7,8 +7,7 @@ using UnityEngine;
 using EvdaVo.Database;
 using EvdaVo.Models;
 using EvdaVo.Stages;
-using EvdaVo.UI;
-using EvdaVo.UI.MediaPlayer;
+using EvdaVo.Components;
 
 namespace EvdaVo.Events
 {

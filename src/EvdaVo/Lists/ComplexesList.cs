@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using EvdaVo.Database;
 using EvdaVo.Models;
 using EvdaVo.Modals;
+using EvdaVo.Widgets;
 
 namespace EvdaVo.Lists
 {

@@ -5,6 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using EvdaVo.Database;
 using EvdaVo.Models;
+using EvdaVo.Widgets;
 
 namespace EvdaVo.Modals
 {

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using EvdaVo.Database;
 using EvdaVo.Models;
 using Event = EvdaVo.Models.Event;
+using EvdaVo.Widgets;
 
 namespace EvdaVo.Modals
 {

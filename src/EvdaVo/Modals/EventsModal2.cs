@@ -4,11 +4,12 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using EvdaVo.Database;
 using EvdaVo.Models;
+using EvdaVo.Widgets;
 
 namespace EvdaVo.Modals
 {
     /// <summary>
-    /// Event list for one festival that sets selectedEvent and opens the VirtualWorld scene.
+    /// Event list for one festival that sets _selectedEvent and opens the World scene.
     /// </summary>
     public class EventsModal2 : MonoBehaviour
     {
@@ -47,8 +48,8 @@ namespace EvdaVo.Modals
 
         private void HandleButtonClick(EvdaVo.Models.Event evnt)
         {
-            DataController.Instance.selectedEvent = evnt;
-            SceneManager.LoadScene("VirtualWorld");
+            DataController.Instance._selectedEvent = evnt;
+            SceneManager.LoadScene("World");
         }
     }
 }

@@ -4,12 +4,13 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using EvdaVo.Database;
 using EvdaVo.Models;
+using EvdaVo.Widgets;
 
 namespace EvdaVo.Modals
 {
     /// <summary>
-    /// Lists a complex's areas that have Menu set. A click stores selectedArea and loads the
-    /// VirtualWorld scene.
+    /// Lists a complex's areas that have Menu set. A click stores _selectedArea and loads the
+    /// World scene.
     /// </summary>
     public class PlacesModal : MonoBehaviour
     {
@@ -67,8 +68,8 @@ namespace EvdaVo.Modals
 
         private void HandleButtonClick(Area area)
         {
-            DataController.Instance.selectedArea = area;
-            SceneManager.LoadScene("VirtualWorld");
+            DataController.Instance._selectedArea = area;
+            SceneManager.LoadScene("World");
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Firebase.Firestore;
-using EvdaVo.ScriptableObjects;
 
 namespace EvdaVo.Models
 {

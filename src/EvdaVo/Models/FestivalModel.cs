@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Firebase.Firestore;
-using EvdaVo.ScriptableObjects;
 
 namespace EvdaVo.Models
 {

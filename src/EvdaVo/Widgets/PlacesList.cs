@@ -4,7 +4,6 @@ using EvdaVo.Database;
 using EvdaVo.Models;
 using ControlFreak2;
 using Newtonsoft.Json;
-using SimpleJSON;
 
 namespace EvdaVo.Widgets
 {

@@ -34,7 +34,7 @@ namespace Michsky.UI.Zone
 
         void Run()
         {
-            DataController.Instance.InitializeDatabase();
+            DataController.Instance.DownloadDatabase();
         }
 
         void OnDestroy()
@@ -55,7 +55,7 @@ namespace Michsky.UI.Zone
         {
             // Holds the splash screen for one second before the scene switch.
             yield return new WaitForSeconds(1);
-            SceneManager.LoadScene("MainMenu");
+            SceneManager.LoadScene("Menu");
         }
     }
 }

@@ -10,6 +10,7 @@ namespace Michsky.UI.Zone
     {
         [Header("RESOURCES")]
         public GameObject splashScreen;
+        public GameObject homePanel;
         public Animator backgroundAnimator;
         Animator splashScreenAnimator;
         Animator homePanelAnimator;
@@ -24,13 +25,20 @@ namespace Michsky.UI.Zone
         // Start is called before the first frame update
         void Start()
         {
+            AuthController.OnLoginSucceeded += LoginSucceeded;
             bManager = gameObject.GetComponent<BlurManager>();
+            homePanelAnimator = homePanel.GetComponent<Animator>();
             splashScreenAnimator = splashScreen.GetComponent<Animator>();
             ssTimedAction = splashScreen.GetComponent<TimedAction>();
             splashScreen.SetActive(true);
             bManager.BlurOutAnim();
             AuthController.Instance.CheckUser();
             splashScreenAnimator.Play("Login Screen In");
+        }
+
+        void OnDestroy()
+        {
+            AuthController.OnLoginSucceeded -= LoginSucceeded;
         }
         
 

@@ -28,6 +28,7 @@ namespace Michsky.UI.Zone
             splashScreen.SetActive(true);
             bManager.BlurOutAnim();
             splashScreenAnimator.Play("Loading");
+            AuthController.Instance.RunFirebase();
         }
 
         void OnDestroy()

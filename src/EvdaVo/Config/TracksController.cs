@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace EvdaVo
+{
+    /// <summary>
+    /// Placeholder component that areas and stages refer to for their tracks.
+    /// </summary>
+    public class TracksController : MonoBehaviour
+    {
+    }
+}
