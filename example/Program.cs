@@ -1,6 +1,6 @@
 // The example host: does Unity's part for the scripts in src/. Builds the scenes (Scenes.cs), points the
 // stand-ins at example/data, runs the frame loop in real time and turns typed lines into player input.
-//   dotnet run --project example [-- [--platform android] [SCENE]]
+//   dotnet run --project example [-- [--platform android] [--version V] [SCENE]]
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -27,15 +27,17 @@ namespace Example
         {
             Console.OutputEncoding = Encoding.UTF8;
             bool android = false;
-            string scene = "Init";
+            string scene = "Init", version = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--platform" && i + 1 < args.Length) android = args[++i].Equals("android", StringComparison.OrdinalIgnoreCase);
+                else if (args[i] == "--version" && i + 1 < args.Length) version = args[++i];
                 else scene = args[i];
             }
 
             string data = Path.Combine(AppContext.BaseDirectory, "data");
             Scenes.SetPlatform(android);
+            if (version != null) Application.version = version; // an outdated build: the config does not accept it
             Application.isEditor = false;
             Scenes.LoadData(data);
             Scenes.StartServices(data);
@@ -67,7 +69,7 @@ namespace Example
             return 0;
         }
 
-        /// <summary>Closing the player: Application.Quit (OnApplicationQuit on the scripts, then the loop ends).</summary>
+        /// <summary>Closing the player: Application.Quit sends OnApplicationQuit (DataController's ends the process with exit status 137, as in a built player); else the loop ends.</summary>
         static void Quit()
         {
             Application.Quit();
@@ -158,7 +160,7 @@ namespace Example
             if (path.Length > 0)
             {
                 var go = At(path, mustBeActive: false);
-                if (go != null) Tree(sb, go, go.name, 0);
+                if (go != null) Tree(sb, go, go.name + (go.activeInHierarchy ? "" : " (inactive)"), 0);
             }
             else
             {
@@ -207,9 +209,16 @@ namespace Example
                     case MainPanelManager p: yield return "panel " + p.CurrentPanelIndex; break;
                     case FirstPersonAIO fps: yield return fps.playerCanMove ? "can move" : "frozen"; break;
                     case Collider col: if (col.isTrigger) yield return "[trigger]"; break;
+                    case EvdaVo.Areas.AreaController _:
+                    case EvdaVo.Components.PlayerController _:
+                        var at = go.transform.position;
+                        yield return $"at ({N(at.x)}, {N(at.y)}, {N(at.z)}) facing {N(go.transform.eulerAngles.y)}°";
+                        break;
                 }
             }
         }
+
+        static string N(float v) => (MathF.Round(v, 1) + 0f).ToString("0.#", CultureInfo.InvariantCulture);
 
         static string TexName(Texture t) => t == null ? "" : $" ({t.name} {t.width}x{t.height})";
 

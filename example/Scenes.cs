@@ -59,14 +59,21 @@ namespace Example
         static JObject seed;
 
         #region Data and services
-        /// <summary>The Firestore seed (with the data folder put in its image URLs) and the accounts into the Firebase stand-ins.</summary>
-        public static void LoadData(string dataDir)
+        /// <summary>
+        /// The Firestore seed (with the data folder put in its image URLs) and the accounts into the Firebase
+        /// stand-ins. edit may change the seed first (e.g. config.remote.maintenance = true).
+        /// </summary>
+        public static void LoadData(string dataDir, System.Action<JObject> edit = null)
         {
             dataDir = Path.GetFullPath(dataDir);
-            string text = File.ReadAllText(Path.Combine(dataDir, "firestore.json")).Replace(DataToken, dataDir.Replace('\\', '/'));
+            string seedText = File.ReadAllText(Path.Combine(dataDir, "firestore.json")).Replace(DataToken, dataDir.Replace('\\', '/'));
+            var json = JObject.Load(new Newtonsoft.Json.JsonTextReader(new StringReader(seedText)) { DateParseHandling = Newtonsoft.Json.DateParseHandling.None });
+            edit?.Invoke(json);
+            string text = json.ToString();
             string resolved = Path.Combine(Path.GetTempPath(), "evdavo-example-firestore-" + System.Environment.ProcessId + ".json");
             File.WriteAllText(resolved, text);
-            Firebase.Firestore.FirebaseFirestore.Load(resolved);
+            try { Firebase.Firestore.FirebaseFirestore.Load(resolved); }
+            finally { File.Delete(resolved); }
             Firebase.Auth.FirebaseAuth.LoadAccounts(Path.Combine(dataDir, "accounts.json"));
         }
 
@@ -315,10 +322,15 @@ namespace Example
                 foreach (var track in Docs("tracks").Where(t => Ids(z, "tracks_ids").Contains((string)t["id"])))
                     actionIds.AddRange(Ids(track, "actions_ids", "subActions_ids", "zone_actions_ids", "zone_subActions_ids"));
             }
+            int n = 0;
             foreach (var a in Docs("actions").Where(a => actionIds.Contains((string)a["id"])))
                 foreach (var child in new[] { (string)a["mesh_content_code"], (string)a["mesh_extras_code"] })
                     if (!string.IsNullOrEmpty(child) && stages._stagesGroup.transform.Find(child) == null)
-                        Obj(child, stages._stagesGroup.transform, active: false).AddComponent<MeshRenderer>();
+                    {
+                        var mesh = Obj(child, stages._stagesGroup.transform, active: false);
+                        mesh.transform.localPosition = new Vector3(-6 + 3 * n++, 2, 8);
+                        mesh.AddComponent<MeshRenderer>();
+                    }
             return root;
         }
 

@@ -208,7 +208,8 @@ namespace Firebase.Auth
                 lock (Gate) if (generation != _generation) { tcs.TrySetCanceled(); return; }
                 T result;
                 try { result = work(); }
-                catch (FirebaseException e) { tcs.SetException(e); return; }
+                // A fresh (never thrown) exception: callers log it with ToString(), one line without a stack trace.
+                catch (FirebaseException e) { tcs.SetException(new FirebaseException(e.ErrorCode, e.Message)); return; }
                 CurrentUser = userOf(result);
                 Debug.Log("[Auth] signed in " + CurrentUser.UserId);
                 tcs.SetResult(result);

@@ -39,7 +39,7 @@ namespace EvdaVo.Lists
                 {
                     GameObject item = Instantiate(scrollItem);
                     var name = LanguageManager.Instance.GetName(complex.NameTranslationId);
-                    item.GetComponent<ScrollButton>().SetButton(name, LanguageManager.Instance.GetDescription(complex.DescriptionTranslationId), LanguageManager.Instance.GetThumbnail(complex.ThumbnailTranslationId));
+                    item.GetComponent<ScrollButton>().SetButton(complex.NameTranslationId, complex.DescriptionTranslationId, complex.ThumbnailTranslationId);
 
                     // With worldPositionStays set to false, the item keeps its prefab local layout
                     // inside the list.

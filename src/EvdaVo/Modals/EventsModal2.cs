@@ -37,7 +37,7 @@ namespace EvdaVo.Modals
             foreach (EvdaVo.Models.Event evnt in events)
             {
                 GameObject temp = Instantiate(scrollItem);
-                temp.GetComponent<ScrollButton>().SetButton(LanguageManager.Instance.GetName(evnt.NameTranslationId), LanguageManager.Instance.GetDescription(evnt.DescriptionTranslationId), LanguageManager.Instance.GetThumbnail(evnt.ThumbnailTranslationId));
+                temp.GetComponent<ScrollButton>().SetButton(evnt.NameTranslationId, evnt.DescriptionTranslationId, evnt.ThumbnailTranslationId);
                 // worldPositionStays false keeps the prefab's local layout under the list.
                 temp.transform.SetParent(scrollList.transform, false);
 

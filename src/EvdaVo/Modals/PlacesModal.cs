@@ -57,7 +57,7 @@ namespace EvdaVo.Modals
                 // Instantiated without a parent, then attached with worldPositionStays false so
                 // the local layout comes from the prefab.
                 GameObject temp = Instantiate(scrollItem);
-                temp.GetComponent<ScrollButton>().SetButton(LanguageManager.Instance.GetName(area.NameTranslationId), LanguageManager.Instance.GetDescription(area.DescriptionTranslationId), LanguageManager.Instance.GetThumbnail(area.ThumbnailTranslationId));
+                temp.GetComponent<ScrollButton>().SetButton(area.NameTranslationId, area.DescriptionTranslationId, area.ThumbnailTranslationId);
                 temp.transform.SetParent(scrollList.transform, false);
 
                 temp.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => HandleButtonClick(area));
