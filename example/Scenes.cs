@@ -78,10 +78,10 @@ namespace Example
         }
 
         /// <summary>The loopback web services (IP check, country, video host) and the video host's API prefix pointed at them.</summary>
-        public static void StartServices(string dataDir)
+        public static void StartServices(string dataDir, int port = Port)
         {
             var config = (JObject)Seed(dataDir)["config"]["remote"];
-            WebServices.LocalWebServices.Start(Port, Path.Combine(dataDir, "countries.json"), Path.Combine(dataDir, "playback_links.json"), (string)config["vimeo_key"]);
+            WebServices.LocalWebServices.Start(port, Path.Combine(dataDir, "countries.json"), Path.Combine(dataDir, "playback_links.json"), (string)config["vimeo_key"]);
             System.Environment.SetEnvironmentVariable("UNITY_URL_MAP", "https://api.vimeo.com=" + WebServices.LocalWebServices.BaseUrl);
         }
 

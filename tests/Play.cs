@@ -17,7 +17,7 @@ namespace Tests
     public static class Play
     {
         public static readonly string Data = Path.Combine(AppContext.BaseDirectory, "data");
-        static bool servicesStarted;
+        static int port;
 
         /// <summary>A fresh world on the example's data (edit may change the seed), first scene loaded.</summary>
         public static void Start(string scene = "Init", bool android = false, Action<JObject> edit = null)
@@ -28,8 +28,19 @@ namespace Tests
             HeadlessHost.RealTime = false;
             Application.isEditor = true;
             Scenes.SetPlatform(android);
-            Scenes.LoadData(Data, edit);
-            if (!servicesStarted) { Scenes.StartServices(Data); servicesStarted = true; }
+            // The services on a free loopback port of this run's own, the config's URLs pointed at it.
+            if (port == 0)
+            {
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start(); port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
+                Scenes.StartServices(Data, port);
+            }
+            Scenes.LoadData(Data, j =>
+            {
+                foreach (var key in new[] { "ipcheck_url", "countrycheck_url" })
+                    j["config"]["remote"][key] = ((string)j["config"]["remote"][key]).Replace(":" + Scenes.Port + "/", ":" + port + "/");
+                edit?.Invoke(j);
+            });
             Scenes.RegisterAll(Data);
             HeadlessHost.Begin(scene);
         }
