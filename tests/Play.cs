@@ -23,6 +23,10 @@ namespace Tests
         public static void Start(string scene = "Init", bool android = false, Action<JObject> edit = null)
         {
             HeadlessHost.Reset();
+            // As Unity's domain reload on entering play mode: the scripts' static events start empty.
+            foreach (var type in typeof(InitGame).Assembly.GetTypes())
+                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                    if (typeof(Delegate).IsAssignableFrom(field.FieldType) && !field.IsInitOnly) field.SetValue(null, null);
             UnityEngine.AddressableAssets.Addressables.Reset();
             Firebase.Auth.FirebaseAuth.Reset();
             HeadlessHost.RealTime = false;

@@ -308,6 +308,7 @@ namespace EvdaVo.Auth
         {
             if (task.IsCanceled || task.IsFaulted)
             {
+                isRegistering = false;
                 LogTaskCompletion(task, "Register");
                 return;
             }

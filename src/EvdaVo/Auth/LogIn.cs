@@ -51,6 +51,7 @@ namespace EvdaVo.Auth{
         {
             AuthController.OnLoginSucceeded -= LoginSucceded;
             AuthController.OnLoginError -= LoginError;
+            AuthController.OnAccountNotVerified -= AccountNotVerified;
         }
                 
         public void LoginSucceded(FirebaseUser user)
@@ -84,8 +85,8 @@ namespace EvdaVo.Auth{
         }
         
         public void LoginUser(){
-            // Subscribes on every attempt. Repeated attempts without a not-verified result add
-            // extra handlers, and each one shows its own modal later.
+            // Subscribes once per attempt; a handler left from an earlier attempt is removed first.
+            AuthController.OnAccountNotVerified -= AccountNotVerified;
             AuthController.OnAccountNotVerified += AccountNotVerified;
             // Signs out any current user, including an anonymous one, so the state-change handler
             // sees a new sign-in.
