@@ -60,7 +60,8 @@ namespace Tests
             }
         }
 
-        static bool Safe(Func<bool> cond)
+        /// <summary>cond, false while what it reads is not there yet.</summary>
+        public static bool Safe(Func<bool> cond)
         {
             try { return cond(); } catch (NullReferenceException) { return false; }
         }

@@ -48,17 +48,12 @@ namespace Tests
         static void Settle(Func<bool> cond, string what)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!Holds(cond))
+            while (!Safe(cond))
             {
                 if (clock.Elapsed.TotalSeconds > 20) Assert.Fail("timed out waiting for " + what);
                 HeadlessHost.Frame();
                 Thread.Sleep(1);
             }
-        }
-
-        static bool Holds(Func<bool> cond)
-        {
-            try { return cond(); } catch (NullReferenceException) { return false; }
         }
 
         static void Concert(DataController d) { d._selectedFestival = Fs("fs_music"); d._selectedEvent = Ev("ev_concert"); }
