@@ -85,9 +85,11 @@ namespace Tests
             Assert.Equal(("ar_garden", "fs_music"), (Data._selectedArea.Id, Data._selectedFestival.Id));
 
             BackToMenu();
+            Click(P.Complexes + "/beach/Areas"); // a window opened and left: its complex is not carried into the visit
             Click(P.Festivals + "/cinema");
             InWorld("ar_beach");
             Assert.Equal("fs_cinema", Data._selectedFestival.Id);
+            Assert.Null(Data._selectedComplex);
         }
 
         [Fact]
@@ -114,9 +116,11 @@ namespace Tests
             Assert.Equal(("ar_beach", "cx_beach"), (Data._selectedArea.Id, Data._selectedComplex.Id));
 
             BackToMenu();
+            Click(P.Festivals + "/cinema/Events"); // a window opened and left: its festival is not carried into the visit
             Click(P.Complexes + "/centre");
             InWorld("ar_plaza");
             Assert.Equal("cx_centre", Data._selectedComplex.Id);
+            Assert.Null(Data._selectedFestival);
         }
 
         [Fact]
@@ -134,9 +138,11 @@ namespace Tests
             InWorld("ar_plaza");
             Assert.Equal(("ev_dj", "fs_music"), (Data._selectedEvent.Id, Data._selectedFestival.Id));
             BackToMenu();
+            Click(P.Festivals + "/music/Events"); // a window opened and left: its festival is not carried into the visit
             Click(P.Recommendations + "/rec_beach");
             InWorld("ar_beach");
             Assert.Equal("cx_beach", Data._selectedComplex.Id);
+            Assert.Null(Data._selectedFestival);
             BackToMenu();
             Click(P.Recommendations + "/rec_garden");
             InWorld("ar_garden");
@@ -158,6 +164,8 @@ namespace Tests
 
             BackToMenu();
             Click(P.MusicEvents);
+            Click(P.MusicEvents); // a second time: the list is rebuilt, not added to
+            HeadlessHost.Frame();
             string events = P.FestivalEvents + "/List";
             Assert.Equal(new[] { "Opening Concert", "Live DJ Set", "VIP Box", "International Broadcast" }, Titles(events));
             ClickTitled(events, "Live DJ Set");

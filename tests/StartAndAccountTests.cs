@@ -219,6 +219,7 @@ namespace Tests
             SignIn(Admin, AdminPass);
             var menu = Get<EvdaVo.Menu.MenuManager>("MenuManager");
             Assert.True(Find(P.Logout).activeInHierarchy);
+            long seconds = Seconds("uid-admin");
             Click(P.Logout);
             Wait(2);
             Assert.Null(User);
@@ -226,6 +227,10 @@ namespace Tests
             Assert.NotSame(menu, Get<EvdaVo.Menu.MenuManager>("MenuManager"));
             Assert.Equal("Login Screen In", State(P.Splash));
             Assert.Equal("Invisible", State(P.MainPanels));
+            Assert.Null(Profile);
+            Assert.Equal("", Text(P.Stats + "/Festivals"));
+            Wait(16);
+            Assert.Equal(seconds, Seconds("uid-admin")); // nobody's time is written any more
         }
 
         [Fact]
@@ -316,6 +321,18 @@ namespace Tests
         }
 
         [Fact]
+        public void VMCurrentUser_SecondSignInOfTheRun_WritesOncePer15s()
+        {
+            ToMenu();
+            SignIn(Admin, AdminPass);
+            Click(P.Logout);
+            Wait(2);
+            SignIn("luis@evdavo.example", "luis-pass-1");
+            float first = NextWrite("uid-luis");
+            Assert.InRange(NextWrite("uid-luis") - first, 14.9f, 15.1f);
+        }
+
+        [Fact]
         public void J7_Localisation_CardsInSpanishThenInEnglishOnceChosen()
         {
             ToMenu();
@@ -397,6 +414,22 @@ namespace Tests
 
             Until(() => ActiveScene == "Menu" && State(P.Home) == "Panel In", "the Menu's home panels");
             Assert.Null(Example.Scenes.Find("MenuLoginManager"));
+        }
+
+        [Theory]
+        [InlineData(Ana, "wrong-pass", "Error", "login_error")]
+        [InlineData("pending@evdavo.example", "pending-pass-1", "cuenta_no_verificada", "cuenta_no_verificada_descripcion")]
+        public void J22_OlderFlow_SignInErrorBeforeTheData_ShowsModalWithTextCodesAndStaysSignedOut(string email, string password, string title, string description)
+        {
+            Start("Splash");
+            Until(() => ActiveScene == "Login", "the Login scene");
+            Type(P.OldLogIn + "/Email", email);
+            Type(P.OldLogIn + "/Password", password);
+            Click(P.OldLogIn + "/Sign In");
+            Wait(2);
+            Assert.False(DataController.Instance.isDataReady);
+            AssertModal(Assert.Single(Modals()), title, description);
+            Assert.Null(User);
         }
 
         [Fact]

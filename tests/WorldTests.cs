@@ -161,6 +161,9 @@ namespace Tests
             Settle(() => Mat(Stage + "mesh_visual") == "thumbnails_vd_visual" && Mat(Stage + "mesh_hologram") == "thumbnails_im_hologram", "the thumbnails again");
             Assert.Empty(Find("ContentManager/Visuals").transform.Cast<Transform>());
             Assert.Empty(Find("ContentManager/GreenScreen").transform.Cast<Transform>());
+
+            Enter(StageTrigger); // again, on the hologram track: the whole track plays, its shared visual too
+            Settle(() => Mat(Stage + "mesh_visual") == "visuals_vd_visual" && Media("GreenScreen", "vd_green") != null, "the whole track on re-entering");
         }
 
         [Fact]

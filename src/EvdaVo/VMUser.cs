@@ -69,8 +69,9 @@ namespace EvdaVo {
         void LoginSucceeded(FirebaseUser user) {
             Debug.Log($"LoginSucceeded From Current User: {user.Email}");
 
-            // Each login starts another repeating call without cancelling the earlier one, so a
-            // second login in the same session flushes twice per period.
+            // The repeating call of an earlier login is cancelled first, so there is one flush per
+            // period whatever the number of logins in the session.
+            CancelInvoke(nameof(UpdateUser));
             InvokeRepeating(nameof(UpdateUser), 1, 15);
             _db = FirebaseFirestore.DefaultInstance;
             _firebaseUser = user;

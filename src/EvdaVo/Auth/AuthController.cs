@@ -152,16 +152,16 @@ namespace EvdaVo.Auth
             if (senderAuth == auth && senderAuth.CurrentUser != user) {
                 bool signedIn = user != senderAuth.CurrentUser && senderAuth.CurrentUser != null;
                 
-                // A cached user with no current user means sign-out. Away from the Menu scene this
-                // goes back to Menu and raises OnLogout; in Menu only isSignedIn is cleared.
+                // A cached user with no current user means sign-out: OnLogout is raised, and away
+                // from the Menu scene this also goes back to Menu.
                 if(!signedIn && user != null)
                 {
                     isSignedIn = false;
                     if(SceneManager.GetActiveScene().name != "Menu") 
                     {
                         SceneManager.LoadScene("Menu");
-                        OnLogout?.Invoke();
                     }
+                    OnLogout?.Invoke();
 
                 }; 
 

@@ -109,6 +109,7 @@ namespace EvdaVo.Buttons
 
 		public void HandleVisitClick(Complex complex)
 		{
+            DataController.Instance.ResetSelections();
             // The World scene reads the chosen venue from DataController, so it must be set before
             // the scene loads.
             DataController.Instance._selectedComplex = complex;

@@ -98,6 +98,7 @@ namespace EvdaVo.Buttons
 
 		public void HandleVisitClick(Festival festival)
 		{
+            DataController.Instance.ResetSelections();
             // The World scene reads the festival from DataController, so it must be set before the
             // scene loads.
             DataController.Instance._selectedFestival = festival;

@@ -53,6 +53,7 @@ namespace EvdaVo.Buttons
         /// </summary>
         public void HandleButtonClick(Recommendation recommendation)
         {
+            DataController.Instance.ResetSelections();
             if(!string.IsNullOrEmpty(recommendation.FestivalId))
             {
                 // Find returns null when no record matches, so the selection may be set to null
@@ -81,8 +82,7 @@ namespace EvdaVo.Buttons
                 DataController.Instance._selectedArea = DataController.Instance.areas.Records.Find(a => a.Id == recommendation.AreaId);
             }
 
-            // The scene loads even when every id is empty, keeping whatever selection was already
-            // set.
+            // The scene loads even when every id is empty, with nothing selected.
             SceneManager.LoadScene("World");
         }
     }

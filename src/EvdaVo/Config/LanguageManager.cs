@@ -37,11 +37,11 @@ namespace EvdaVo
 
         Translation Find(string id)
         {
-            return DataController.Instance.translations.Records.Find(t => t.Id == id);
+            return DataController.Instance.translations.Records?.Find(t => t.Id == id);
         }
 
         /// <summary>
-        /// An id with no record gives "".
+        /// An id with no record, or no records yet, gives "".
         /// </summary>
         public string GetName(string id)
         {
@@ -68,11 +68,12 @@ namespace EvdaVo
         }
 
         /// <summary>
-        /// The name of the Translation whose Code is code; the code itself when there is none.
+        /// The name of the Translation whose Code is code; the code itself when there is none, or
+        /// when the translations are not downloaded yet.
         /// </summary>
         public string GetUIText(string code)
         {
-            var t = DataController.Instance.translations.Records.Find(r => r.Code == code);
+            var t = DataController.Instance.translations.Records?.Find(r => r.Code == code);
             if (t == null) return code;
             return IsEnglish() ? t.NameEnglish : t.NameSpanish;
         }

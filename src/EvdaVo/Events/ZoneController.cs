@@ -203,6 +203,8 @@ namespace EvdaVo.Events
 
             StopActions();
             StopPlaceholders();
+            // The next enter plays the whole current track, not only what differs from this one.
+            _prevTrack = null;
 
         }
 

@@ -18,12 +18,18 @@ namespace EvdaVo.Modals
         [SerializeField] GameObject scrollItem;
         [SerializeField] Festival festival;
         /// <summary>
-        /// Never cleared, so each SetFestival call adds to the events and buttons already there.
+        /// Cleared, with the buttons already listed, at each SetFestival call.
         /// </summary>
         public List<EvdaVo.Models.Event> events = new List<EvdaVo.Models.Event>();
 
         public void SetFestival(string id)
         {
+            events.Clear();
+            foreach (Transform child in scrollList.transform)
+            {
+                GameObject.Destroy(child.gameObject);
+            }
+
             // Keeps the order of the festival's EventsIds and skips ids with no matching event.
             foreach (string eventId in DataController.Instance.festivals.Records.Find(f => f.Id == id).EventsIds)
             {
