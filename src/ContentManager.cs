@@ -326,6 +326,11 @@ public class ContentManager : MonoBehaviour
             webImage.SetImageWithURL( image.Url );
             webImage.imageURL = image.Url;
 
+            if (aim == true && !RotationConstraint.Instance.itemsToLookAt.Contains(meshContent.transform))
+            {
+                RotationConstraint.Instance.itemsToLookAt.Add( meshContent.transform );
+            }
+
             meshContent.SetActive( true );
 
             // This handler is added after SetImageWithURL, so it only receives size reports raised
@@ -494,9 +499,11 @@ public class ContentManager : MonoBehaviour
             mediaPlayer.PlatformOptionsIOS.useYpCbCr420Textures = false;
             mediaPlayer.OpenVideoFromFile(MediaPlayer.FileLocation.AbsolutePathOrURL, url, true);
 
+            // Queued whether or not the end is reported, so VideoClipReady switches the surface to
+            // the clip once the player is ready.
+            shouldListenVC.Add(meshContent.name);
             if (notifyIsDonePlaying)
             {
-                shouldListenVC.Add(meshContent.name);
                 mediaPlayer.Events.AddListener(OnVideoEvent);
             }
 
@@ -571,9 +578,8 @@ public class ContentManager : MonoBehaviour
 
     public void VideoClipReady(MediaPlayer mediaPlayer, GameObject meshContent, Video video)
     {
-        // Acts only once per clip: the name is queued in shouldListenVC only when
-        // notifyIsDonePlaying was set, and removed here, so later ready events for the same
-        // surface skip the full-screen hookup.
+        // Acts only once per clip: the name is queued in shouldListenVC when the clip is created,
+        // and removed here, so later ready events for the same surface skip the full-screen hookup.
         if ((mediaPlayer == null || meshContent == null) || (mediaPlayer.m_EventFired_ReadyToPlay == false || shouldListenVC.Contains(meshContent.name) == false))
             return;
 
@@ -632,9 +638,9 @@ public class ContentManager : MonoBehaviour
             mediaPlayer.PlatformOptionsIOS.useYpCbCr420Textures = false;
             mediaPlayer.OpenVideoFromFile(MediaPlayer.FileLocation.AbsolutePathOrURL, video.Url, true);
 
+            shouldListenGS.Add(meshContent.name);
             if (notifyIsDonePlaying)
             {
-                shouldListenGS.Add(meshContent.name);
                 mediaPlayer.Events.AddListener(OnVideoEvent);
             }
 
@@ -654,9 +660,9 @@ public class ContentManager : MonoBehaviour
 
             if (paused)
             {
-                // Green-screen players are paused directly after creation when presentation is
-                // paused, instead of turning off auto-start as clips do.
-                mediaPlayer.Control.Pause();
+                // As for clips, auto-start is turned off while presentation is paused, so the
+                // player stays still once ready until PausePlayers(false) plays it.
+                mediaPlayer.m_AutoStart = false;
             }
 
 
@@ -706,8 +712,7 @@ public class ContentManager : MonoBehaviour
 
     public void GreenScreenReady(MediaPlayer mediaPlayer, GameObject meshContent, Video video)
     {
-        // Same one-shot rule as the video clip path, keyed on the surface name in shouldListenGS;
-        // a surface not queued with notifyIsDonePlaying never takes over the full-screen display.
+        // Same one-shot rule as the video clip path, keyed on the surface name in shouldListenGS.
         if ((mediaPlayer == null || meshContent == null) || (mediaPlayer.m_EventFired_ReadyToPlay == false || shouldListenGS.Contains(meshContent.name) == false))
             return;
 
@@ -746,7 +751,7 @@ public class ContentManager : MonoBehaviour
     {
         if (string.IsNullOrEmpty(vimeoId))
         {
-            yield return "";
+            yield break;
         }
 
         // The playback link is requested by video id from the host's m3u8_playback endpoint for

@@ -71,26 +71,35 @@ public class IPRestriction : MonoBehaviour
         // WebRequest.GetResponse blocks the calling thread until the response arrives.
         var request = WebRequest.Create(config["ipcheck_url"].ToString());
 
-        using (WebResponse response = request.GetResponse())
-        using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+        // A service that can't be reached or answers an error is logged and leaves the country
+        // empty, so the other config-ready handlers still run.
+        try
         {
-            Address = reader.ReadToEnd();
+            using (WebResponse response = request.GetResponse())
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+            {
+                Address = reader.ReadToEnd();
+            }
+
+            // Takes the text between "Address: " and "</body>"; the 9 is the length of "Address: ". If
+            // the marker is missing, IndexOf gives -1, so the start becomes 8.
+            var firstIPIndex = Address.IndexOf("Address: ") + 9;
+            var lastIPIndex = Address.LastIndexOf("</body>");
+            Address = Address.Substring(firstIPIndex, lastIPIndex - firstIPIndex);
+
+            // The country URL carries the placeholder {IP_ADDRESS}, which is replaced by the parsed
+            // address.
+            var countryRequest = WebRequest.Create(config["countrycheck_url"].ToString().Replace("{IP_ADDRESS}", Address));
+
+            using (var response = countryRequest.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                CurrentCountryCode = reader.ReadToEnd();
+            }
         }
-
-        // Takes the text between "Address: " and "</body>"; the 9 is the length of "Address: ". If
-        // the marker is missing, IndexOf gives -1, so the start becomes 8.
-        var firstIPIndex = Address.IndexOf("Address: ") + 9;
-        var lastIPIndex = Address.LastIndexOf("</body>");
-        Address = Address.Substring(firstIPIndex, lastIPIndex - firstIPIndex);
-
-        // The country URL carries the placeholder {IP_ADDRESS}, which is replaced by the parsed
-        // address.
-        var countryRequest = WebRequest.Create(config["countrycheck_url"].ToString().Replace("{IP_ADDRESS}", Address));
-
-        using (var response = countryRequest.GetResponse())
-        using (var reader = new StreamReader(response.GetResponseStream()))
+        catch (WebException e)
         {
-            CurrentCountryCode = reader.ReadToEnd();
+            Debug.LogError("The country could not be resolved: " + e.Message);
         }
 
         // We validate only on app init for now..

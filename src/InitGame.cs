@@ -222,15 +222,16 @@ public class InitGame : MonoBehaviour
 
     IEnumerator Ready ()
     {
+        // Unsubscribed before the load, because loading Menu in single mode destroys this object
+        // and ends the coroutine.
+        DataController.OnDataReady -= DataReady;
+
         // Loads Menu in single mode, then unloads Init once loading has finished.
         var asyncLoad = SceneManager.LoadSceneAsync("Menu");
 
         while (!asyncLoad.isDone)
             yield return null;
 
-        // Unsubscribed only here, so DataReady still fires if data arrives again before the menu
-        // has loaded.
-        DataController.OnDataReady -= DataReady;
         SceneManager.UnloadSceneAsync("Init");
     }
 }

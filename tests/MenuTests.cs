@@ -126,8 +126,12 @@ namespace Tests
         [Fact]
         public void J10_Recommendations_EachKindLeadsToWorld()
         {
-            Home();
-            Assert.Equal(new[] { "rec_cinema", "rec_dj", "rec_beach", "rec_garden" }, Names(P.Recommendations));
+            Home(edit: j =>
+            {
+                j["recommendations"]["rc_garden"]["thumbnail_translation_id"] = ""; // a tile without a thumbnail
+                j["recommendations"]["rc_gone"] = new JObject { ["id"] = "rc_gone", ["code"] = "rec_gone", ["sort"] = 7, ["event_id"] = "ev_gone" };
+            });
+            Assert.Equal(new[] { "rec_cinema", "rec_dj", "rec_beach", "rec_garden", "rec_gone" }, Names(P.Recommendations));
             Assert.Equal("Live DJ", Text(P.Recommendations + "/rec_dj/Title"));
 
             Click(P.Recommendations + "/rec_cinema");
@@ -147,6 +151,10 @@ namespace Tests
             Click(P.Recommendations + "/rec_garden");
             InWorld("ar_garden");
             Assert.Equal("ar_garden", Data._selectedArea.Id);
+            BackToMenu();
+            Click(P.Recommendations + "/rec_gone"); // its event is not in the records: the World loads with nothing selected
+            Until(() => ActiveScene == "World", "the World");
+            Assert.Null(Data._selectedEvent);
         }
 
         [Fact]

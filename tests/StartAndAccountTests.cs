@@ -124,15 +124,17 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(true, "127.0.0.1", "ES")]  // the page's address, looked up in the country table
-        [InlineData(false, "", "")]            // no check URLs in the config: no look-up, start-up goes on
-        public void IPRestriction_ParsesAddressFromPageAndResolvesCountry(bool urls, string address, string country)
+        [InlineData("/ip", "127.0.0.1", "ES")]  // the page's address, looked up in the country table
+        [InlineData(null, "", "")]              // no check URLs in the config: no look-up, start-up goes on
+        [InlineData("/missing", "", "")]        // the page answers an error: no country, start-up goes on
+        public void IPRestriction_ParsesAddressFromPageAndResolvesCountry(string page, string address, string country)
         {
             ToMenu(edit: j =>
             {
-                if (urls) return;
-                ((JObject)j["config"]["remote"]).Remove("ipcheck_url");
-                ((JObject)j["config"]["remote"]).Remove("countrycheck_url");
+                var remote = (JObject)j["config"]["remote"];
+                if (page != null) { remote["ipcheck_url"] = ((string)remote["ipcheck_url"]).Replace("/ip", page); return; }
+                remote.Remove("ipcheck_url");
+                remote.Remove("countrycheck_url");
             });
             Assert.Equal(address, IPRestriction.Instance.Address);
             Assert.Equal(country, IPRestriction.Instance.CurrentCountryCode);
@@ -220,6 +222,8 @@ namespace Tests
             var menu = Get<EvdaVo.Menu.MenuManager>("MenuManager");
             Assert.True(Find(P.Logout).activeInHierarchy);
             long seconds = Seconds("uid-admin");
+            int logouts = 0;
+            AuthController.OnLogout += () => logouts++;
             Click(P.Logout);
             Wait(2);
             Assert.Null(User);
@@ -231,6 +235,12 @@ namespace Tests
             Assert.Equal("", Text(P.Stats + "/Festivals"));
             Wait(16);
             Assert.Equal(seconds, Seconds("uid-admin")); // nobody's time is written any more
+
+            Type(P.LoginEmail, "pending@evdavo.example"); // an unverified account turned away is no second logout
+            Type(P.LoginPassword, "pending-pass-1");
+            Click(P.SignIn);
+            Wait(2);
+            Assert.Equal(1, logouts);
         }
 
         [Fact]

@@ -197,8 +197,10 @@ namespace Tests
             Assert.Equal("playing", clip.State);
             Assert.Equal(1f, AudioListener.volume);
 
+            Key(KeyCode.M); // left muted: the menu gets its sound back
             Key(KeyCode.Escape);
             Until(() => ActiveScene == "Menu" && Scenes.Find(Scenes.Paths.Areas) == null, "the Menu");
+            Assert.Equal(1f, AudioListener.volume);
         }
 
         [Fact]
@@ -296,6 +298,9 @@ namespace Tests
             Assert.Equal("ar_plaza", WorldGenerator.Instance.spawnedIds[0]);
             Load(d => d._selectedComplex = Cx("cx_staff"), waitPlayer: false);
             Until(() => ActiveScene == "Menu", "back to the Menu");
+            Fs("fs_cinema").MainEventId = "ev_gone"; // a main event missing from the records
+            Load(d => d._selectedFestival = Fs("fs_cinema"), waitPlayer: false);
+            Until(() => ActiveScene == "Menu", "back to the Menu");
         }
 
         [Fact]
@@ -311,6 +316,10 @@ namespace Tests
 
             Load(d => d._selectedEvent = Ev("ev_free"));
             Assert.Equal(new[] { "stage_beach/trigger_jam" }, Staged("ar_garden"));
+
+            Data.festivals.Records.ForEach(f => f.MainFestival = false); // no main festival to fall back on
+            Load(d => d._selectedComplex = Cx("cx_centre"));
+            Assert.Empty(Staged("ar_plaza"));
         }
 
         [Fact]
@@ -368,6 +377,11 @@ namespace Tests
             AssertDoorsMeet("ar_hall", "hall_to_plaza", "ar_plaza", "plaza_to_hall");
             AssertDoorsMeet("ar_hall", "hall_to_garden", "ar_garden", "garden_to_hall");
             Assert.True(Find("Areas/ar_plaza").activeSelf && Find("Areas/ar_garden").activeSelf);
+
+            Ar("ar_plaza").MainPrefab = "missing"; // the first dependency has no prefab: the next is still placed
+            Load(d => d._selectedArea = Ar("ar_hall"));
+            AssertDoorsMeet("ar_hall", "hall_to_garden", "ar_garden", "garden_to_hall");
+            Assert.True(Find("Areas/ar_garden").activeSelf);
         }
 
         [Fact]

@@ -30,10 +30,13 @@ namespace EvdaVo {
             // menu into the venue scenes.
             DontDestroyOnLoad(this.gameObject);
 
-            // The first instance becomes the singleton; a later copy is kept alive but never
-            // assigned to Instance.
+            // The first instance becomes the singleton; a later copy, from its scene loaded again,
+            // is destroyed so only one profile and timer run.
             if (_instance == null) {
                 _instance = this;
+            }
+            else {
+                Destroy(gameObject);
             }
         }
 
@@ -114,8 +117,11 @@ namespace EvdaVo {
             // document.
             var query = _db.Collection("users").Document(_firebaseUser.UserId).GetSnapshotAsync()
                 .ContinueWithOnMainThread(task => {
-                    // task.Result is read without checking for a fault, so a failed read throws
-                    // here and the profile stays null.
+                    // A failed read is logged and the profile stays null.
+                    if (task.IsFaulted || task.IsCanceled) {
+                        Debug.LogError("Reading the profile failed: " + task.Exception);
+                        return;
+                    }
                     var document = task.Result;
 
                     if (document.Exists == false) {
@@ -150,9 +156,9 @@ namespace EvdaVo {
                 };
 
                 docRef.SetAsync(user).ContinueWithOnMainThread(task => {
-                    // IsCompleted is also true for a faulted write, so a failed SetAsync still
-                    // leads to a GetUser that finds no document and tries to create it again.
-                    if (task.IsCompleted) {
+                    // Only a write that succeeded is read back, so a failed SetAsync does not start
+                    // the create again.
+                    if (!task.IsFaulted && !task.IsCanceled) {
                         GetUser();
                     }
                 });

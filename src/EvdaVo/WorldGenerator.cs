@@ -82,9 +82,9 @@ namespace EvdaVo {
 
                     var evnt = DataController.Instance.events.Records.Find(a => a.Id == _selectedFestival.MainEventId);
 
-                    // If the festival's main event is not in the records, evnt is null and reading
-                    // AreaId throws.
-                    SpawnArea(DataController.Instance.areas.Records.Find(a => a.Id == evnt.AreaId), true, true);
+                    // If the festival's main event is not in the records, no area is found and
+                    // SpawnArea goes back to the Menu.
+                    SpawnArea(DataController.Instance.areas.Records.Find(a => a.Id == evnt?.AreaId), true, true);
                 }
                 else if (_selectedComplex != null) {
                     SpawnArea(DataController.Instance.areas.Records.Find(a => a.Id == _selectedComplex.MainAreaId), true, true);
@@ -143,6 +143,7 @@ namespace EvdaVo {
 
             if (locationsHandle.Result.Count == 0) {
                 Debug.Log($"The area {area.Code} has no prefab?? {area.MainPrefab}");
+                Addressables.Release(locationsHandle);
                 //If area has no prefab
                 //Redirect to MainMenu
                 SceneManager.LoadScene("Menu");
@@ -150,6 +151,7 @@ namespace EvdaVo {
             }
 
             GameObject areaGO = await Addressables.InstantiateAsync(locationsHandle.Result.First(), new Vector3(0, 0, 0), Quaternion.identity).Task;
+            Addressables.Release(locationsHandle);
             // The root area is the anchor: it stays at the origin and is marked placed, so doors
             // of other areas can be aligned to it.
             area.isPlaced = true;
@@ -185,18 +187,21 @@ namespace EvdaVo {
                 if (!spawnedIds.Contains(areaId)) {
 
                     Area spawnArea = DataController.Instance.areas.Records.Find(a => a.Id == areaId);
+                    if (spawnArea == null) continue;
 
                     AsyncOperationHandle<IList<UnityEngine.ResourceManagement.ResourceLocations.IResourceLocation>> locationsHandle = Addressables.LoadResourceLocationsAsync(spawnArea.MainPrefab);
                     await locationsHandle.Task;
 
                     if (locationsHandle.Result.Count == 0) {
                         Debug.Log($"The area {area.Code} has no prefab?? {spawnArea.MainPrefab}");
-                        // One dependency without a prefab ends the loop, so the dependencies after
-                        // it are not spawned and PlaceAreas is not started.
-                        return;
+                        Addressables.Release(locationsHandle);
+                        // A dependency without a prefab is skipped; the ones after it are still
+                        // spawned and placed.
+                        continue;
                     }
 
                     GameObject areaGO = await Addressables.InstantiateAsync(locationsHandle.Result.First(), new Vector3(0, 0, 0), Quaternion.identity).Task;
+                    Addressables.Release(locationsHandle);
 
                     // Dependencies stay hidden until PlaceAreas has moved them next to a door.
                     areaGO.SetActive(false);

@@ -100,9 +100,8 @@ namespace EvdaVo.Areas
                 }
             }
 
-            // Empty-list fallbacks: first the selected festival, then the main festival. The
-            // second step reads _mainFestival.Id, so a main festival must exist whenever the list
-            // is still empty.
+            // Empty-list fallbacks: first the selected festival, then the main festival when there
+            // is one.
             if (_areaEvents.Count < 1)
             {
                 if (WorldGenerator.Instance._selectedFestival != null)
@@ -111,7 +110,7 @@ namespace EvdaVo.Areas
                 }
             }
 
-            if (_areaEvents.Count < 1)
+            if (_areaEvents.Count < 1 && _mainFestival != null)
             {
                 _areaEvents = accessibleEvents.FindAll(e => e.FestivalId == _mainFestival.Id && e.AreaId == _area.Id);
             }
@@ -229,9 +228,8 @@ namespace EvdaVo.Areas
             {
                 foreach (string id in _area.Dependencies)
                 {
-                    // Each dependency id must match an area record, because List.Find returns null
-                    // when nothing matches.
-                    DataController.Instance.areas.Records.Find(a => a.Id == id).AddDependency(true);
+                    // A dependency id with no area record is skipped.
+                    DataController.Instance.areas.Records.Find(a => a.Id == id)?.AddDependency(true);
                 }
             }
 
@@ -243,17 +241,19 @@ namespace EvdaVo.Areas
 
         /// <summary>
         /// Mirrors OnTriggerEnter: releases this area and its linked areas, then runs the world
-        /// generator's dependency check as a coroutine.
+        /// generator's dependency check as a coroutine. Ignored until Setup has set an area.
         /// </summary>
         void OnTriggerExit(Collider other)
         {
+            if (_area == null) return;
+
             _area.RemoveDependency(true);
 
             if (_area.Dependencies != null && _area.Dependencies.Count > 0)
             {
                 foreach (string id in _area.Dependencies)
                 {
-                    DataController.Instance.areas.Records.Find(a => a.Id == id).RemoveDependency(true);
+                    DataController.Instance.areas.Records.Find(a => a.Id == id)?.RemoveDependency(true);
                 }
             }
 

@@ -71,8 +71,14 @@ namespace EvdaVo.Auth
 
              
                 FirebaseApp.CheckAndFixDependenciesAsync().ContinueWithOnMainThread(task => {
-                    // task.Result is read without checking for a faulted task, so a failed check
-                    // throws inside the continuation.
+                    // A failed check is logged and clears initializing, so a later call can run it
+                    // again.
+                    if (task.IsFaulted || task.IsCanceled)
+                    {
+                        initializing = false;
+                        Debug.LogError("Could not check the Firebase dependencies: " + task.Exception);
+                        return;
+                    }
                     dependencyStatus = task.Result;
                     if (dependencyStatus == DependencyStatus.Available)
                     {
@@ -182,7 +188,7 @@ namespace EvdaVo.Auth
                 } 
                 else
                 {
-                    if(user != null && !user.IsEmailVerified)
+                    if(user != null && !user.IsAnonymous && !user.IsEmailVerified)
                     {
                 // Right after registration the flag suppresses one verification mail, since
                 // HandleRegisterWithUser already sends one, and is then cleared.
@@ -206,12 +212,13 @@ namespace EvdaVo.Auth
                               
                           }
                       }
-                      // IsCompleted is true for canceled and faulted tasks too, so the user is
-                      // signed out and told to verify even when sending failed.
+                      // The unverified user is signed out either way; only a sent mail tells the
+                      // user to verify.
                       if (task.IsCompleted) {
-                          OnAccountNotVerified?.Invoke();
+                          bool sent = !task.IsCanceled && !task.IsFaulted;
+                          if (sent) OnAccountNotVerified?.Invoke();
                           FirebaseAuth.DefaultInstance.SignOut();
-                          Debug.Log("Verification email sent....");
+                          if (sent) Debug.Log("Verification email sent....");
                       }
                       
                     });
@@ -223,10 +230,10 @@ namespace EvdaVo.Auth
                 }
                 else
                 {
-                    // Verified, or signed-out, users: only a non-null user is cached and reported
-                    // as signed in.
-                    if(user != null ){
+                    // Verified, or signed-out, users: the user is cached, null after a sign-out, and
+                    // only a non-null one is reported as signed in.
                     userByAuth [senderAuth.App.Name]= user ;
+                    if(user != null ){
 
                     if(signedIn){
                         Debug.Log("AuthStateChanged Signed in " + user.UserId);
@@ -323,10 +330,9 @@ namespace EvdaVo.Auth
 
         private void HandleLoginAnonymously(Task<FirebaseUser> task) 
         {
-            // task.Result is read before the completion check, so a failed anonymous sign-in
-            // throws here and LogTaskCompletion never logs it.
-            OnLoginSucceeded?.Invoke(task.Result);
-            LogTaskCompletion(task, "Login Anonymously");
+            // Only a completed sign-in is reported; a failed one is logged and raises OnLoginError.
+            if (LogTaskCompletion(task, "Login Anonymously"))
+                OnLoginSucceeded?.Invoke(task.Result);
              
         }
         

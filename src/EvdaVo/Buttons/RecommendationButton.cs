@@ -25,8 +25,14 @@ namespace EvdaVo.Buttons
             _title.text = LanguageManager.Instance.GetName(idTitle);
             _descripcion.text = LanguageManager.Instance.GetDescription(idDescription);
 
-            // Without a thumbnail id the method returns here, so no image is loaded and no click
-            // listener is added; such a tile never responds to clicks.
+            _btn.onClick.AddListener(() =>
+            {
+                HandleButtonClick(recommendation);
+            }          
+            );
+
+            // Without a thumbnail id the method returns here, so no image is loaded; the tile
+            // still responds to clicks.
             if(string.IsNullOrEmpty(idThumbnail)) return;
             
             string idImage = LanguageManager.Instance.GetThumbnail(idThumbnail);
@@ -39,12 +45,6 @@ namespace EvdaVo.Buttons
                 sdWebImage.imageURL = image.Url;
                 sdWebImage.SetImageWithURL(image.Url);   
             }
-
-            _btn.onClick.AddListener(() =>
-            {
-                HandleButtonClick(recommendation);
-            }          
-            );
         }
 
         /// <summary>
@@ -64,9 +64,9 @@ namespace EvdaVo.Buttons
             {
                 EvdaVo.Models.Event evnt = DataController.Instance.events.Records.Find(e => e.Id == recommendation.EventId);
                 DataController.Instance._selectedEvent = evnt;
-                // evnt is null when no event matches EventId, and this dereference would then
-                // throw before the scene loads.
-                if(evnt.FestivalId != null)
+                // evnt is null when no event matches EventId; the scene then loads with nothing
+                // selected.
+                if(evnt?.FestivalId != null)
                 {
                     Debug.Log("The main Festival has been set");
                     DataController.Instance._selectedFestival = DataController.Instance.festivals.Records.Find(f => f.Id == evnt.FestivalId);

@@ -78,6 +78,17 @@ namespace EvdaVo.Components
             }
         }
 
+        /// <summary>
+        /// The global volume is given back when the player goes, so a mute does not outlast it.
+        /// </summary>
+        void OnDestroy()
+        {
+            if (_muted)
+            {
+                UnityEngine.AudioListener.volume = 1;
+            }
+        }
+
         void Start()
         {
             if (DataController.Instance.isMobile)

@@ -182,43 +182,52 @@ namespace EvdaVo.Database
             yield return null;
 
             // Each continuation runs on the main thread, so it can start a coroutine and touch the
-            // shared lists; task.Result is read without checking for failure, so a failed query
-            // never reaches CheckDataReady.
-            complexesQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessComplexes(task.Result)));
+            // shared lists; a failed query goes to QueryFailed instead of its Process coroutine.
+            complexesQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "complexes") : ProcessComplexes(task.Result)));
             yield return null;
 
-            areasQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessAreas(task.Result)));
+            areasQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "areas") : ProcessAreas(task.Result)));
             yield return null;
 
-            doorsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessDoors(task.Result)));
+            doorsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "doors") : ProcessDoors(task.Result)));
             yield return null;
 
-            festivalsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessFestivals(task.Result)));
+            festivalsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "festivals") : ProcessFestivals(task.Result)));
             yield return null;
 
-            eventsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessEvents(task.Result)));
+            eventsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "events") : ProcessEvents(task.Result)));
             yield return null;
 
-            zonesQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessZones(task.Result)));
+            zonesQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "zones") : ProcessZones(task.Result)));
             yield return null;
 
-            tracksQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessTracks(task.Result)));
+            tracksQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "tracks") : ProcessTracks(task.Result)));
             yield return null;
 
-            actionsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessActions(task.Result)));
+            actionsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "actions") : ProcessActions(task.Result)));
             yield return null;
 
-            translationsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessTranslations(task.Result)));
+            translationsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "translations") : ProcessTranslations(task.Result)));
             yield return null;
 
-            imagesQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessImages(task.Result)));
+            imagesQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "images") : ProcessImages(task.Result)));
             yield return null;
 
-            videosQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessVideos(task.Result)));
+            videosQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "videos") : ProcessVideos(task.Result)));
             yield return null;
 
-            recommendationsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(ProcessRecommendations(task.Result)));
+            recommendationsQuery.GetSnapshotAsync(Source.Default).ContinueWithOnMainThread(task => StartCoroutine(task.IsFaulted || task.IsCanceled ? QueryFailed(task, "recommendations") : ProcessRecommendations(task.Result)));
             yield return null;
+        }
+
+        /// <summary>
+        /// A failed query is logged and its table still counted, so OnDataReady is not held up.
+        /// </summary>
+        IEnumerator QueryFailed(System.Threading.Tasks.Task task, string table)
+        {
+            UnityEngine.Debug.LogError("Loading " + table + " failed: " + task.Exception);
+            CheckDataReady(table);
+            yield break;
         }
 
         /// <summary>

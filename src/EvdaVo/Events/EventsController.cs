@@ -93,6 +93,7 @@ namespace EvdaVo.Events
 
 
                     }
+                    Addressables.Release(op);
 
                 }
                 else

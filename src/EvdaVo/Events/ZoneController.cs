@@ -171,13 +171,15 @@ namespace EvdaVo.Events
             }
         }
         /// <summary>
-        /// The skip handlers are added only for zones with tracks; a second enter without an exit
-        /// adds them twice.
+        /// The skip handlers are added only for zones with tracks, once however many enters come
+        /// before an exit.
         /// </summary>
         public void TriggerEnter(string mesh)
         {
             if (_tracks.Count > 0)
             {
+                PlayerController.OnPrevTrack -= PrevTrack;
+                PlayerController.OnNextTrack -= NextTrack;
                 PlayerController.OnPrevTrack += PrevTrack;
                 PlayerController.OnNextTrack += NextTrack;
                 _suscribed = true;
@@ -378,6 +380,10 @@ namespace EvdaVo.Events
         /// </summary>
         public void StopActions(bool placeholders = true)
         {
+            if(_stagesController == null)
+            {
+                return;
+            }
             if (_currentTrack != null)
             {
                 _actionsController.StopActionsFromTrack(GetActionsToRun(_currentTrack), _stagesController._stagesGroup.transform, this.gameObject);

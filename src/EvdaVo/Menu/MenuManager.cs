@@ -127,6 +127,10 @@ namespace EvdaVo.Menu
             else
             {
                 splashScreenAnimator.Play("Login Screen In");
+                // A menu opened with a user signed in has no login callback yet; one is kept, so
+                // signing in again reloads the scene.
+                EvdaVo.Auth.AuthController.OnLoginSucceeded -= LoginSucceeded;
+                EvdaVo.Auth.AuthController.OnLoginSucceeded += LoginSucceeded;
             }
         }
 

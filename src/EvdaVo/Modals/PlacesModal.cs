@@ -41,6 +41,12 @@ namespace EvdaVo.Modals
 
         private void SetList()
         {
+            // The buttons of an earlier complex are removed first.
+            foreach (Transform child in scrollList.transform)
+            {
+                GameObject.Destroy(child.gameObject);
+            }
+
             // Filters before building, so buttons follow the order of DataController's area
             // records.
             List<Area> areas = new List<Area>();

@@ -76,8 +76,8 @@ namespace EvdaVo.Users
                 eventsSeen = _vmUser.VisitedEvents.Keys.Count;
 
             var time = System.TimeSpan.FromSeconds(_vmUser.SecondsPlayed);
-            // "hh" is the hours part within a day, so 25 hours played shows as 01:00.
-            var timeHours = time.ToString(@"hh\:mm");
+            // Whole hours, days included, so 25 hours played shows as 25:00.
+            var timeHours = ((int)time.TotalHours).ToString("00") + time.ToString(@"\:mm");
 
             _visitedFestivals.text = festivalsSeen  + " / " + DataController.Instance.festivals.Records.Count;
             _visitedEvents.text = eventsSeen + " / " + DataController.Instance.events.Records.Count;
