@@ -74,11 +74,11 @@ public class InitGame : MonoBehaviour
     /// <summary>
     /// Converts a remote-config list value into strings; it throws if the value is not enumerable.
     /// </summary>
-    List<string> GetVersions(Dictionary<string, object> prev_versions, string key)
+    List<string> GetVersions(Dictionary<string, object> versions, string key)
     {
         var stringList = new List<string>();
 
-        foreach (var item in ((IEnumerable)prev_versions[key]).Cast<object>().ToList())
+        foreach (var item in ((IEnumerable)versions[key]).Cast<object>().ToList())
         {
             stringList.Add(item.ToString());
         }

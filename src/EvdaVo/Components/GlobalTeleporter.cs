@@ -43,14 +43,14 @@ namespace EvdaVo.Components
 
             EvdaVo.WorldGenerator.Instance._loader.SetActive(true);
 
-            var animation = EvdaVo.WorldGenerator.Instance._loader.transform.Find("Content");
+            var content = EvdaVo.WorldGenerator.Instance._loader.transform.Find("Content");
 
             // Waits one frame so the loader is active before the spinner animation is played.
             yield return null;
 
-            if (animation != null)
+            if (content != null)
             {
-                var spinner = animation.Find("Circle Spinner");
+                var spinner = content.Find("Circle Spinner");
 
                 if (spinner != null)
                 {

@@ -318,11 +318,11 @@ namespace EvdaVo.Components
 
             EvdaVo.WorldGenerator.Instance._loader.SetActive(true);
 
-            var animation = EvdaVo.WorldGenerator.Instance._loader.transform.Find("Content");
+            var content = EvdaVo.WorldGenerator.Instance._loader.transform.Find("Content");
 
-            if (animation != null)
+            if (content != null)
             {
-                var spinner = animation.Find("Circle Spinner");
+                var spinner = content.Find("Circle Spinner");
                 
                 if (spinner != null)
                 {

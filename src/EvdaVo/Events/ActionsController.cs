@@ -15,7 +15,7 @@ namespace EvdaVo.Events
 {
     /// <summary>
     /// Applies track actions to meshes in a stage group. VideoId is checked first, then ImageId,
-    /// then EventId. The child named by MeshContentCodes receives content only if it has a
+    /// then EventId. The child named by MeshContentCode receives content only if it has a
     /// Renderer.
     /// </summary>
     public class ActionsController : MonoBehaviour
@@ -78,7 +78,7 @@ namespace EvdaVo.Events
             // check the type of the action
             if (!string.IsNullOrEmpty(action.VideoId)) // LOOK FOR VIDEOS
             {
-                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCodes);
+                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCode);
                 
                 if (parentOfMeshes == null) yield break;
                 
@@ -102,7 +102,7 @@ namespace EvdaVo.Events
             } 
             else if (!string.IsNullOrEmpty(action.ImageId)) // LOOK FOR IMAGES
             {
-                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCodes);
+                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCode);
                 if (parentOfMeshes == null) yield break;
 
                 GameObject objectWithContent = parentOfMeshes.gameObject;
@@ -166,7 +166,7 @@ namespace EvdaVo.Events
             // check the type of the action
             if (!string.IsNullOrEmpty(action.VideoId)) // LOOK FOR VIDEOS
             {
-                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCodes);
+                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCode);
                 
                 if (parentOfMeshes == null) yield break;
                 GameObject objectWithContent = parentOfMeshes.gameObject;
@@ -193,7 +193,7 @@ namespace EvdaVo.Events
             }
             else if (!string.IsNullOrEmpty(action.ImageId)) // LOOK FOR IMAGES
             {
-                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCodes);
+                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCode);
                 if(parentOfMeshes == null) yield break;
                 
                 GameObject objectWithContent = parentOfMeshes.gameObject;
@@ -292,7 +292,7 @@ namespace EvdaVo.Events
             // check the type of the action
             if (!string.IsNullOrEmpty(action.VideoId)) // LOOK FOR VIDEOS
             {
-                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCodes);
+                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCode);
                 if (parentOfMeshes == null) return;
 
                 GameObject objectWithContent = parentOfMeshes.gameObject;
@@ -315,7 +315,7 @@ namespace EvdaVo.Events
             } 
             else if (!string.IsNullOrEmpty(action.ImageId)) // LOOK FOR IMAGES
             {
-                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCodes);
+                Transform parentOfMeshes = stagesGroup.Find(action.MeshContentCode);
                 if (parentOfMeshes == null) return;
                 
                 GameObject objectWithContent = parentOfMeshes.gameObject;

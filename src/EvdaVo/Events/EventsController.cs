@@ -99,8 +99,8 @@ namespace EvdaVo.Events
                 else
                 {
                     var prefab = _spawnedZones.Find(s => s.name == zone.TriggerPrefabCode);
-                    var ctx = prefab.GetComponent<ZonesController>();
-                    ctx.AddZone(prefab, zone);
+                    var zonesController = prefab.GetComponent<ZonesController>();
+                    zonesController.AddZone(prefab, zone);
                 }
             }
 

@@ -42,12 +42,12 @@ namespace EvdaVo.Modals
 
             foreach (EvdaVo.Models.Event evnt in events)
             {
-                GameObject temp = Instantiate(scrollItem);
-                temp.GetComponent<ScrollButton>().SetButton(evnt.NameTranslationId, evnt.DescriptionTranslationId, evnt.ThumbnailTranslationId);
+                GameObject item = Instantiate(scrollItem);
+                item.GetComponent<ScrollButton>().SetButton(evnt.NameTranslationId, evnt.DescriptionTranslationId, evnt.ThumbnailTranslationId);
                 // worldPositionStays false keeps the prefab's local layout under the list.
-                temp.transform.SetParent(scrollList.transform, false);
+                item.transform.SetParent(scrollList.transform, false);
 
-                temp.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => HandleButtonClick(evnt));
+                item.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => HandleButtonClick(evnt));
 
             }
         }

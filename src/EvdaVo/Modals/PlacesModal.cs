@@ -32,9 +32,9 @@ namespace EvdaVo.Modals
             Debug.Log("Handling Close....");
         }
 
-        public void SetComplex(Complex temp)
+        public void SetComplex(Complex selectedComplex)
         {
-            complex = temp;
+            complex = selectedComplex;
             SetList();
 
         }
@@ -62,11 +62,11 @@ namespace EvdaVo.Modals
             {
                 // Instantiated without a parent, then attached with worldPositionStays false so
                 // the local layout comes from the prefab.
-                GameObject temp = Instantiate(scrollItem);
-                temp.GetComponent<ScrollButton>().SetButton(area.NameTranslationId, area.DescriptionTranslationId, area.ThumbnailTranslationId);
-                temp.transform.SetParent(scrollList.transform, false);
+                GameObject item = Instantiate(scrollItem);
+                item.GetComponent<ScrollButton>().SetButton(area.NameTranslationId, area.DescriptionTranslationId, area.ThumbnailTranslationId);
+                item.transform.SetParent(scrollList.transform, false);
 
-                temp.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => HandleButtonClick(area));
+                item.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => HandleButtonClick(area));
 
             }
 

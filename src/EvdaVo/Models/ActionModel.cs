@@ -18,11 +18,8 @@ namespace EvdaVo.Models
         [FirestoreProperty("mesh_content_prefab_code")]
         public string MeshContentPrefabCode { get; set; }
 
-        /// <summary>
-        /// Maps the single string field mesh_content_code despite the plural property name.
-        /// </summary>
         [FirestoreProperty("mesh_content_code")]
-        public string MeshContentCodes { get; set; }
+        public string MeshContentCode { get; set; }
 
         [FirestoreProperty("mesh_extras_prefab_code")]
         public string MeshExtrasPrefabCode { get; set; }

@@ -25,11 +25,8 @@ namespace EvdaVo.Models
         [FirestoreProperty("active")]
         public bool Active { get; set; }
 
-        /// <summary>
-        /// Holds the complex id although the property is named Complex.
-        /// </summary>
         [FirestoreProperty("complex_id")]
-        public string Complex { get; set; }
+        public string ComplexId { get; set; }
 
         [FirestoreProperty("area_id")]
         public string AreaId { get; set; }

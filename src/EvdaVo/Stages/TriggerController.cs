@@ -25,8 +25,8 @@ namespace EvdaVo.Stages
             // trigger.
             if (gameObject.GetComponent<BoxCollider>() == null && gameObject.GetComponent<MeshCollider>() == null)
             {
-                var area = gameObject.AddComponent<BoxCollider>();
-                area.isTrigger = true;
+                var boxCollider = gameObject.AddComponent<BoxCollider>();
+                boxCollider.isTrigger = true;
             }
         }
 

@@ -44,11 +44,11 @@ namespace EvdaVo.Widgets
 
             // Adds a new loader each time this overload is called, so repeated calls stack
             // components on Img.
-            SDWebImage SDWebImage = Img.AddComponent<SDWebImage>();
-            SDWebImage.diskCache = true;
-            SDWebImage.memoryCache = true;
-            SDWebImage.SetImageWithURL(image.Url);
-            SDWebImage.imageURL = image.Url;
+            SDWebImage loader = Img.AddComponent<SDWebImage>();
+            loader.diskCache = true;
+            loader.memoryCache = true;
+            loader.SetImageWithURL(image.Url);
+            loader.imageURL = image.Url;
 
             SetButton(title, description);
         }
