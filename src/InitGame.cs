@@ -78,7 +78,7 @@ public class InitGame : MonoBehaviour
     {
         var stringList = new List<string>();
 
-        foreach (var item in ((IEnumerable)versions[key]).Cast<object>().ToList())
+        foreach (var item in ((IEnumerable)versions[key]).Cast<object>())
         {
             stringList.Add(item.ToString());
         }

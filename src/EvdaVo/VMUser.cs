@@ -115,7 +115,7 @@ namespace EvdaVo {
         public void GetUser() {
             // The document id is the Firebase user id, so each account has exactly one profile
             // document.
-            var query = _db.Collection("users").Document(_firebaseUser.UserId).GetSnapshotAsync()
+            _db.Collection("users").Document(_firebaseUser.UserId).GetSnapshotAsync()
                 .ContinueWithOnMainThread(task => {
                     // A failed read is logged and the profile stays null.
                     if (task.IsFaulted || task.IsCanceled) {

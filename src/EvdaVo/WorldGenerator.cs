@@ -150,7 +150,7 @@ namespace EvdaVo {
                 return;
             }
 
-            GameObject areaGO = await Addressables.InstantiateAsync(locationsHandle.Result.First(), new Vector3(0, 0, 0), Quaternion.identity).Task;
+            GameObject areaGO = await Addressables.InstantiateAsync(locationsHandle.Result.First(), Vector3.zero, Quaternion.identity).Task;
             Addressables.Release(locationsHandle);
             // The root area is the anchor: it stays at the origin and is marked placed, so doors
             // of other areas can be aligned to it.
@@ -200,7 +200,7 @@ namespace EvdaVo {
                         continue;
                     }
 
-                    GameObject areaGO = await Addressables.InstantiateAsync(locationsHandle.Result.First(), new Vector3(0, 0, 0), Quaternion.identity).Task;
+                    GameObject areaGO = await Addressables.InstantiateAsync(locationsHandle.Result.First(), Vector3.zero, Quaternion.identity).Task;
                     Addressables.Release(locationsHandle);
 
                     // Dependencies stay hidden until PlaceAreas has moved them next to a door.
@@ -334,9 +334,6 @@ namespace EvdaVo {
                         Debug.Log($"The area {to_areaController._area.Code} doesn't have this {door.Code}");
                         continue;
                     }
-
-                    Vector3 originPosition = originDoor.position;
-                    Vector3 destinyPosition = destinyDoor.position;
 
                     // Turning by the rotation difference plus a 180 degree turn on y makes the two
                     // doors face each other.

@@ -82,9 +82,6 @@ namespace EvdaVo.Modals
                 yield break;
             }
 
-
-            var current = VMCurrentUser.Instance.vmUser.IsAdmin();
-
             foreach (var festival in DataController.Instance.festivals.Records)
             {
                 if (!festival.Hide)

@@ -92,7 +92,7 @@ namespace EvdaVo.Users
                                      + DataController.Instance.festivals.Records.Count + DataController.Instance.events.Records.Count);
             var totalSeenBehaviours = (decimal)(videosSeen + imagesSeen + areasSeen + festivalsSeen + eventsSeen);
             // Worked example: 3 seen out of 12 available gives 3 / 12 * 100 = 25.
-            var totalPercentageBehaviours = (decimal)(totalSeenBehaviours / totalBehaviours) * 100;
+            var totalPercentageBehaviours = totalSeenBehaviours / totalBehaviours * 100;
             _progress.text = decimal.Round(totalPercentageBehaviours, 2) + " %";
             // The fill amount is the same ratio in 0..1, for example 0.25 for 25 %, converted to
             // float through its string form.
